@@ -51,7 +51,7 @@ namespace Get.Front.SelleTor {
                 _database = new DataBase($@"{pluginPath}\FranklinsBurger.db");
                 
                 _subscriptions = new List<IDisposable> {
-                    LotteryHandler = new LotteryHandler(_database),
+                    (LotteryHandler = new LotteryHandler(_database)),
                     PluginContext.Notifications.CafeSessionOpening.Subscribe(CafeSessionOpening),
                     PluginContext.Notifications.CafeSessionClosing.Subscribe(CafeSessionClosing),
                     PluginContext.Notifications.OrderStorned.Subscribe(OrderStorned),

@@ -15,7 +15,7 @@ namespace Get.Front.SelleTor.Models.Handlers
 		private readonly bool _isSwitchedOn;
 		private readonly List<IDisposable> _disposebls;
 
-		public ExternalOperationsHandler(bool isSwitchedOn)
+		public ExternalOperationsHandler(bool isSwitchedOn = true)
 		{
 			_isSwitchedOn = isSwitchedOn;
 
