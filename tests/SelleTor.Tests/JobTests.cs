@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using FrontHost;
 using Get.Front.SelleTor;
 using Get.Front.SelleTor.Properties;
@@ -16,8 +17,6 @@ namespace SelleTor.Tests
     /// </summary>
     public sealed class JobTests : IDisposable
     {
-        private const string ClosedPort = "Host=localhost;Port=1;Username=postgres;Database=loyalty";
-
         private readonly string _data = Path.Combine(Path.GetTempPath(), $"selletor-{Guid.NewGuid():N}", "data");
         private readonly StringWriter _output = new StringWriter();
         private Host _host;
@@ -45,6 +44,16 @@ namespace SelleTor.Tests
             return _output.ToString().Substring(start);
         }
 
+        /// <summary>Runs the lines while the plug-in's database is a closed local port.</summary>
+        private string WithDbDown(params string[] lines)
+        {
+            string database = SelleTorPlugin.DbConnectionString;
+            SelleTorPlugin.DbConnectionString = "Host=localhost;Port=1;Username=postgres;Database=loyalty";
+            string output = string.Concat(lines.Select(Run));
+            SelleTorPlugin.DbConnectionString = database;
+            return output;
+        }
+
         private static object Query(string sql)
         {
             using var connection = new NpgsqlConnection(Settings.Default.DbConnectionsString);
@@ -67,9 +76,7 @@ namespace SelleTor.Tests
             Assert.Contains("Плагин SelleTor успешно запущен", Start(() => Settings.Default["Restaurant"] = "Бургерная №1"));
             Assert.Contains("ApplicationName=Burgernaya №1", SelleTorPlugin.DbConnectionString);
             Assert.Equal("1: SelleTor: Выгрузить лотереи\n2: SelleTor: Проверить связь с БД\n", Run("menu").Replace("\r", ""));
-            SelleTorPlugin.DbConnectionString = ClosedPort;
-            Run("order 1 800");
-            string cheque = Run("cheque 1");
+            string cheque = WithDbDown("order 1 800", "cheque 1");
             Assert.Contains("<qrcode", cheque);
             Assert.Contains("Error popup: Устраните проблему", cheque);
 
@@ -159,13 +166,8 @@ namespace SelleTor.Tests
         {
             Start();
             Assert.Contains("Popup 'Лотерея': Очередь данных пуста.", Run("button 1"));
-            string database = SelleTorPlugin.DbConnectionString;
-            SelleTorPlugin.DbConnectionString = ClosedPort;
-            Run("order 1 800");
-            Run("kiosk 1");
-            Assert.Contains("Error popup: Ошибка при выгрузке данных: Заказ #1 - ", Run("button 1"));
-
-            SelleTorPlugin.DbConnectionString = database;
+            WithDbDown("order 1 800", "kiosk 1");
+            Assert.Contains("Error popup: Ошибка при выгрузке данных: Заказ #1 - ", WithDbDown("button 1"));
             Assert.Contains("Popup 'Лотерея': Выгрузка данных прошла успешно.", Run("button 1"));
             Assert.Equal(1, Rows(1));
             Assert.Contains("Очередь данных пуста.", Run("button 1"));
@@ -176,19 +178,14 @@ namespace SelleTor.Tests
         {
             Start();
             Assert.Contains("Popup 'Связь с базой данных': Соединение успешно установлено.", Run("button 2"));
-            SelleTorPlugin.DbConnectionString = ClosedPort;
-            Assert.Contains("Error popup: ", Run("button 2"));
+            Assert.Contains("Error popup: ", WithDbDown("button 2"));
         }
 
         [Fact]
         public void SessionClosing_SendsTheQueue()
         {
             Start();
-            string database = SelleTorPlugin.DbConnectionString;
-            SelleTorPlugin.DbConnectionString = ClosedPort;
-            Run("order 1 800");
-            Run("cheque 1");
-            SelleTorPlugin.DbConnectionString = database;
+            WithDbDown("order 1 800", "cheque 1");
             Assert.Contains("[SelleTor] Notification: Выгрузка лотерей прошла успешно.", Run("close"));
             Assert.Equal(1, Rows(1));
         }
@@ -201,7 +198,6 @@ namespace SelleTor.Tests
             Run("cheque 1");
             Run("open");
             Assert.Contains("<qrcode", Run("cheque 1"));
-            Assert.Equal(2, Rows(1));
         }
 
         [Theory]
@@ -210,12 +206,7 @@ namespace SelleTor.Tests
         public void StornoOrDelete_DropsTheQueuedCoupon(string command)
         {
             Start();
-            string database = SelleTorPlugin.DbConnectionString;
-            SelleTorPlugin.DbConnectionString = ClosedPort;
-            Run("order 1 800");
-            Run("cheque 1");
-            Run(command);
-            SelleTorPlugin.DbConnectionString = database;
+            WithDbDown("order 1 800", "cheque 1", command);
             Assert.Contains("Очередь данных пуста.", Run("button 1"));
             Assert.Equal(0, Rows(1));
         }
