@@ -71,14 +71,13 @@ namespace Resto.Front.Api.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class PluginLicenseModuleIdAttribute : Attribute
     {
-        public PluginLicenseModuleIdAttribute(int moduleId) => ModuleId = moduleId;
-
-        public int ModuleId { get; }
+        public PluginLicenseModuleIdAttribute(int moduleId) { }
     }
 }
 
 namespace Resto.Front.Api.Attributes.JetBrains
 {
+    // The plug-in imports this namespace without using a type of it.
     [AttributeUsage(AttributeTargets.All)]
     public sealed class UsedImplicitlyAttribute : Attribute { }
 }
