@@ -125,6 +125,8 @@ namespace FrontHost
 
         private static IOrderItem ParseItem(string dish)
         {
+            if (dish.Contains('+'))
+                return new CompoundItem();
             string[] parts = dish.Split(':', 2);
             return new ProductItem(new Product(parts[0], parts.Length > 1 ? parts[1] : null));
         }
@@ -233,6 +235,9 @@ namespace FrontHost
     public record Product(string Name, string DescriptionForeign) : IProduct;
 
     public record ProductItem(IProduct Product, bool Deleted = false) : IOrderProductItem;
+
+    /// <summary>A dish of halves, such as a pizza of two kinds; it is an order item but no product item.</summary>
+    public record CompoundItem(bool Deleted = false) : IOrderItem;
 
     public record Restaurant(string Name) : IRestaurant;
 }

@@ -133,7 +133,7 @@ namespace SelleTor.Tests
         {
             Start();
             Run("order 1 699.99 Cola:Drink");
-            Run("order 2 100 Burger:DoLottery");
+            Run("order 2 100 Margherita+Pepperoni Burger:DoLottery");
             Run("delivery 3 900 +79001234567 Ivan Petrov");
             Assert.Contains("Nothing added after the cheque", Run("cheque 1"));
             Assert.Contains("<qrcode", Run("cheque 2"));

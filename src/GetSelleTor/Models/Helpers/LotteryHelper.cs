@@ -20,7 +20,7 @@ namespace Get.Front.SelleTor.Models.Helpers
 			}
 			else if (Properties.Settings.Default.CheckSpacialDish && order != null && order.Items?.Where(x => x is IOrderProductItem)?.Count() > 0)
 			{
-				foreach (IOrderProductItem item in order.Items.Where(x => !x.Deleted).Select(x => x as IOrderProductItem).ToList())
+				foreach (IOrderProductItem item in order.Items.Where(x => !x.Deleted).OfType<IOrderProductItem>().ToList())
 				{
 					if (!string.IsNullOrWhiteSpace(item.Product.DescriptionForeign) && item.Product.DescriptionForeign.Contains("DoLottery"))
 					{
