@@ -19,9 +19,9 @@ namespace Get.Front.SelleTor.Models.Handlers
 		{
 			_isSwitchedOn = isSwitchedOn;
 
-			_disposebls = new List<IDisposable>() { PluginContext.Operations.RegisterExternalOperation("SelleTor",
+			_disposebls = new List<IDisposable>() { PluginContext.Operations.RegisterExternalOperation(SelleTorPlugin.PluginName,
 				                                                                                       "GetOrderAdditionalPrintInfoExternal",
-				                                                                                       new Func<(byte[] rpcRequestArray, string code, int version, Guid instanceId), byte[]>(GetOrderAdditionalPrintInfo)) };
+				                                                                                       GetOrderAdditionalPrintInfo) };
 		}
 
 		private byte[] GetOrderAdditionalPrintInfo((byte[] rpcRequestArray, string code, int version, Guid instanceId) tuple)

@@ -146,7 +146,7 @@ namespace Get.Front.SelleTor.Models.Handlers
 
                     if (vm == null)
                     {
-					    PluginContext.Operations.AddNotificationMessage("Выгрузка лотерей прошла успешно.", "SelleTor");
+					    PluginContext.Operations.AddNotificationMessage("Выгрузка лотерей прошла успешно.", SelleTorPlugin.PluginName);
                     }
                     else
                     {
@@ -168,7 +168,7 @@ namespace Get.Front.SelleTor.Models.Handlers
 
 				if (vm == null)
 				{
-					PluginContext.Operations.AddErrorMessage($"Ошибка при выгрузке данных: {errorMessage}", "SelleTor");
+					PluginContext.Operations.AddErrorMessage($"Ошибка при выгрузке данных: {errorMessage}", SelleTorPlugin.PluginName);
 				}
 				else
 				{
